@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+
+namespace XmlSplitter
+{
+    internal class XmlJoin
+    {
+        List<string> files;
+
+        public List<XElement> Elements { get; private set; }
+
+        string finalFileName;
+
+        XName insertToElement;
+        string rootElement;
+
+        string xmlTag;
+
+        string Dir;
+
+        public XmlJoin(string xmlTag, List<string> files, string dir, string finalFileName)
+        {
+            this.xmlTag = xmlTag;
+            this.files = files;
+            this.finalFileName = finalFileName;
+            Dir = dir;
+        }
+
+        public void Exec()
+        {
+            // Files from the folder go after any files named on the command line, and duplicate
+            // paths are dropped.
+            if(!string.IsNullOrEmpty(Dir))
+            {
+                files.AddRange(new DirectoryInfo(Dir).GetFiles("*.xml").Select(s => s.FullName));
+                files = files.Distinct().ToList();
+            }
+
+            // The first file gives the root skeleton and the first elements; later files only add
+            // elements.
+            for (int i = 0; i < files.Count; i++)
+            {
+                // take first file root element and assign it to final file root
+                if (i == 0)
+                    Init(files[i]);
+                else
+                    AppendElements(files[i]);
+            }
+
+            FinalizeXML();
+        }
+
+        void FinalizeXML()
+        {
+            XDocument final = XDocument.Parse(rootElement);
+            // Single throws when the skeleton holds no element, or more than one, with the
+            // parent's name.
+            final.Descendants(insertToElement).Single().Add(Elements);
+
+            JoinToFile(final);
+        }
+
+        void JoinToFile(XDocument final)
+        {            
+            File.WriteAllText(finalFileName, final.ToString(), Encoding.Default);
+        }
+
+        /// <summary>
+        /// Every element with the tag in the file is added, however deep it sits.
+        /// </summary>
+        void AppendElements(string filename)
+        {
+            XDocument xd = Tools.GetXDoc(filename);
+            Elements.AddRange(xd.Descendants(Tools.GetXName(xmlTag, xd)).ToList());
+        }
+
+        public void Init(string filename)
+        {             
+            XDocument xd = Tools.GetXDoc(filename); 
+
+            rootElement = Tools.PrepareClearRoot(xd, xmlTag, out XName outName);      
+            insertToElement = outName;
+            // These elements still belong to the parsed file; Add in FinalizeXML copies them
+            // because they already have a parent.
+            Elements = xd.Descendants(Tools.GetXName(xmlTag, xd)).ToList();
+        }
+
+      
+
+    }
+}
