@@ -144,9 +144,7 @@ namespace XmlSplitter
                 Files.Add(args[i]);
             }
 
-            // Dir is null when -dir is missing, so a split with no files and no -dir throws
-            // NullReferenceException rather than this message.
-            if (!Files.Any() && !Join && Dir.Length>0)
+            if (!Files.Any() && !Join)
                 throw new Exception("Any XML files to split!");
 
             return true;

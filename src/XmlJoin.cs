@@ -32,11 +32,11 @@ namespace XmlSplitter
 
         public void Exec()
         {
-            // Files from the folder go after any files named on the command line, and duplicate
-            // paths are dropped.
+            // Files from the folder go in name order after any files named on the command line, and
+            // duplicate paths are dropped.
             if(!string.IsNullOrEmpty(Dir))
             {
-                files.AddRange(new DirectoryInfo(Dir).GetFiles("*.xml").Select(s => s.FullName));
+                files.AddRange(new DirectoryInfo(Dir).GetFiles("*.xml").Select(s => s.FullName).OrderBy(s => s, StringComparer.Ordinal));
                 files = files.Distinct().ToList();
             }
 
