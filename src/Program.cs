@@ -126,9 +126,11 @@ namespace XmlSplitter
             if (NextMax > 0)
             {
                
-                // Only a number is checked; zero or a negative value is accepted here.
                 if (!int.TryParse(args[NextMax], out max))
                     throw new Exception($"{args[NextMax]} is not valid integer!");
+
+                if (max < 1)
+                    throw new Exception("-max parameter must be greater than zero!");
 
                 MaxCount = max;
             }

@@ -52,7 +52,7 @@ namespace XmlSplitter
         public static XDocument GetXDoc(string filename, Encoding enc = null)
         {
             if (enc == null)
-                enc = Encoding.Default;
+                enc = Encoding.UTF8;
 
             return XDocument.Parse(File.ReadAllText(filename, enc));            
         }

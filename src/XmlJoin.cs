@@ -32,12 +32,12 @@ namespace XmlSplitter
 
         public void Exec()
         {
-            // Files from the folder go in name order after any files named on the command line, and
-            // duplicate paths are dropped.
+            // Files from the folder, except the output file, go in name order after any files named on
+            // the command line, and duplicate paths are dropped.
             if(!string.IsNullOrEmpty(Dir))
             {
-                files.AddRange(new DirectoryInfo(Dir).GetFiles("*.xml").Select(s => s.FullName).OrderBy(s => s, StringComparer.Ordinal));
-                files = files.Distinct().ToList();
+                files.AddRange(new DirectoryInfo(Dir).GetFiles("*.xml").Select(s => s.FullName).Where(s => s != Path.GetFullPath(finalFileName)).OrderBy(s => s, StringComparer.Ordinal));
+                files = files.Select(Path.GetFullPath).Distinct().ToList();
             }
 
             // The first file gives the root skeleton and the first elements; later files only add
@@ -66,7 +66,7 @@ namespace XmlSplitter
 
         void JoinToFile(XDocument final)
         {            
-            File.WriteAllText(finalFileName, final.ToString(), Encoding.Default);
+            File.WriteAllText(finalFileName, final.ToString(), new UTF8Encoding(false));
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace XmlSplitter
             if (!Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
 
-            xDoc = XDocument.Parse(File.ReadAllText(filename, Encoding.Default));
+            xDoc = XDocument.Parse(File.ReadAllText(filename, Encoding.UTF8));
             var fnbase = Path.GetFileNameWithoutExtension(filename);
             
             rootElement = Tools.PrepareClearRoot(xDoc, XmlTag, out XName outName);
@@ -38,8 +38,7 @@ namespace XmlSplitter
             Elements = xDoc.Descendants(Tools.GetXName(XmlTag, xDoc)).ToArray();
 
             var count = Elements.Length;
-            // Ceiling division: 250 elements with a limit of 100 give 3 files. A limit of zero
-            // throws here.
+            // Ceiling division: 250 elements with a limit of 100 give 3 files.
             WriteLog($"Total elements: {count} Total files: {(count + limit - 1) / limit}", true);
 
             DoParallel(dir, fnbase, limit);
@@ -89,7 +88,7 @@ namespace XmlSplitter
                 .First()
                 .Add(els);
 
-            File.WriteAllText(outputFn, xNesw.ToString(), Encoding.Default);
+            File.WriteAllText(outputFn, xNesw.ToString(), new UTF8Encoding(false));
         }
     }
 }

@@ -85,8 +85,8 @@ namespace XmlSplitter.Tests
             Directory.CreateDirectory(Path.Combine(dir, "parts"));
             Write("parts/p3.xml", 5);
             Write("parts/p1.xml", 1, 2);
-            var p2 = Write("parts/p2.xml", 3, 4);
-            Run("-join", "out.xml", "-tag", "xy:item", "-dir", "parts", p2);
+            Write("parts/p2.xml", 3, 4);
+            Run("-join", "out.xml", "-tag", "xy:item", "-dir", "parts", "parts/p2.xml");
             Assert.Equal(new[] { "3", "4", "1", "2", "5" }, Items(Path.Combine(dir, "out.xml"), Xy + "item"));
         }
 
