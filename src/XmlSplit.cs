@@ -27,7 +27,7 @@ namespace XmlSplitter
             if (!Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
 
-            xDoc = XDocument.Parse(File.ReadAllText(filename, Encoding.UTF8));
+            xDoc = Tools.GetXDoc(filename);
             var fnbase = Path.GetFileNameWithoutExtension(filename);
             
             rootElement = Tools.PrepareClearRoot(xDoc, XmlTag, out XName outName);
