@@ -82,13 +82,13 @@ namespace XmlSplitter
             var outputFn = Path.Combine(dir, $"{fnbase}-part{i}.xml");
             
             // Each part parses its own copy of the skeleton, so parallel writers share no tree.
-            XDocument xNesw = XDocument.Parse(rootElement);
+            XDocument xNew = XDocument.Parse(rootElement);
 
-            xNesw.Descendants(insertToElement)
+            xNew.Descendants(insertToElement)
                 .First()
                 .Add(els);
 
-            File.WriteAllText(outputFn, xNesw.ToString(), new UTF8Encoding(false));
+            File.WriteAllText(outputFn, xNew.ToString(), new UTF8Encoding(false));
         }
     }
 }
