@@ -82,8 +82,7 @@ namespace XmlSplitter
         {             
             XDocument xd = Tools.GetXDoc(filename); 
 
-            rootElement = Tools.PrepareClearRoot(xd, xmlTag, out XName outName);      
-            insertToElement = outName;
+            rootElement = Tools.PrepareClearRoot(xd, xmlTag, out insertToElement);      
             // These elements still belong to the parsed file; Add in FinalizeXML copies them
             // because they already have a parent.
             Elements = xd.Descendants(Tools.GetXName(xmlTag, xd)).ToList();

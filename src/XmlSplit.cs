@@ -30,8 +30,7 @@ namespace XmlSplitter
             xDoc = Tools.GetXDoc(filename);
             var fnbase = Path.GetFileNameWithoutExtension(filename);
             
-            rootElement = Tools.PrepareClearRoot(xDoc, XmlTag, out XName outName);
-            insertToElement = outName;
+            rootElement = Tools.PrepareClearRoot(xDoc, XmlTag, out insertToElement);
 
             // Every match counts, not only those under the first match's parent, so nested matches
             // also land in the parts.
