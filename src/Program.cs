@@ -83,13 +83,13 @@ namespace XmlSplitter
             var NextTag = Array.IndexOf(args, "-tag") + 1;
             var NextMax = Array.IndexOf(args, "-max") + 1;
 
-            // g becomes the position of the last option value plus one, so every later argument is
-            // taken as an input file. Any file placed before an option is ignored.
+            // firstFile becomes the position of the last option value plus one, so every later
+            // argument is taken as an input file. Any file placed before an option is ignored.
             var f = (NextDir > NextTag ? NextDir : NextTag);
-            var g = (f > NextMax ? f : NextMax);
-            g = g > NextJoin ? g : NextJoin;
+            var firstFile = (f > NextMax ? f : NextMax);
+            firstFile = firstFile > NextJoin ? firstFile : NextJoin;
 
-            g = g + 1;            
+            firstFile = firstFile + 1;            
             
             Join = false;
             
@@ -139,7 +139,7 @@ namespace XmlSplitter
               throw new Exception("-max parameter is REQUIRED!");
           
 
-            for (int i = g; i < args.Length; i++)
+            for (int i = firstFile; i < args.Length; i++)
             {
                 if (!File.Exists(args[i])) throw new FileNotFoundException($"File {args[i]} not found!");
 
