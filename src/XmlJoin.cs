@@ -36,7 +36,8 @@ namespace XmlSplitter
             // the command line, and duplicate paths are dropped.
             if(!string.IsNullOrEmpty(Dir))
             {
-                files.AddRange(new DirectoryInfo(Dir).GetFiles("*.xml").Select(s => s.FullName).Where(s => s != Path.GetFullPath(finalFileName)).OrderBy(s => s, StringComparer.Ordinal));
+                var finalFullName = Path.GetFullPath(finalFileName);
+                files.AddRange(new DirectoryInfo(Dir).GetFiles("*.xml").Select(s => s.FullName).Where(s => s != finalFullName).OrderBy(s => s, StringComparer.Ordinal));
                 files = files.Select(Path.GetFullPath).Distinct().ToList();
             }
 
